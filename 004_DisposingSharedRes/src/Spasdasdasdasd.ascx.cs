@@ -7,10 +7,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Xml.Serialization;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.Utilities;
-using Microsoft.SharePoint.WebControls;
-using Microsoft.SharePoint.Security;
-using Microsoft.SharePoint.ApplicationPages;
 
 namespace DisposingSharedRes
 {

@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 
 using System.Web.UI;
 using System.Web.UI.WebControls.WebParts;
-using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint;
 using System.Web.UI.WebControls;
 
