@@ -354,7 +354,7 @@ namespace Microsoft.SharePoint
             set
             {
                 _web.Element.Elements("property").Where(p => (string)p.Attribute("key") == key).Remove();
-                _web.Element.Add(new XElement("property", new XAttribute("key", key), new XAttribute("value", value)));
+                if (value != null) _web.Element.Add(new XElement("property", new XAttribute("key", key), new XAttribute("value", value)));
             }
         }
 
