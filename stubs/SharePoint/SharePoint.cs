@@ -3,6 +3,7 @@
 // an object is opened, and a change is written back to that file.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Web;
@@ -51,6 +52,12 @@ namespace Microsoft.SharePoint
                 || url.StartsWith(root + "/", StringComparison.OrdinalIgnoreCase);
         }
 
+        /// <summary>Of the sites or webs that url lies within, the one nearest to it.</summary>
+        internal static XElement Nearest(IEnumerable<XElement> elements, string url)
+        {
+            return elements.Where(e => Within(url, e)).OrderByDescending(e => Url(e).Length).FirstOrDefault();
+        }
+
         internal static Guid Id(XElement e)
         {
             return Guid.Parse((string)e.Attribute("id"));
@@ -64,16 +71,18 @@ namespace Microsoft.SharePoint
         internal readonly bool Elevated = SPSecurity.Elevated;
         private readonly string _url;
 
-        public SPSite(string url) : this(s => FarmFile.Within(url, s), url) { }
-
-        public SPSite(Guid id) : this(s => FarmFile.Id(s) == id, null) { }
-
-        private SPSite(Func<XElement, bool> match, string url)
+        public SPSite(string url)
         {
             Farm = FarmFile.Open();
-            Element = Farm.Doc.Descendants("site").Where(match).OrderByDescending(s => FarmFile.Url(s).Length).FirstOrDefault()
-                ?? throw new FileNotFoundException("No site collection answers for " + url + ".");
-            _url = url ?? FarmFile.Url(Element);
+            Element = FarmFile.Nearest(Farm.Doc.Descendants("site"), url) ?? throw new FileNotFoundException("No site collection answers for " + url + ".");
+            _url = url;
+        }
+
+        public SPSite(Guid id)
+        {
+            Farm = FarmFile.Open();
+            Element = Farm.Doc.Descendants("site").FirstOrDefault(s => FarmFile.Id(s) == id) ?? throw new FileNotFoundException("No site collection " + id + ".");
+            _url = FarmFile.Url(Element);
         }
 
         public Guid ID { get { return FarmFile.Id(Element); } }
@@ -87,7 +96,7 @@ namespace Microsoft.SharePoint
         /// <summary>The web that the URL this site was opened with points at.</summary>
         public SPWeb OpenWeb()
         {
-            return new SPWeb(this, Element.Descendants("web").Where(w => FarmFile.Within(_url, w)).OrderByDescending(w => FarmFile.Url(w).Length).First());
+            return new SPWeb(this, FarmFile.Nearest(Element.Descendants("web"), _url));
         }
 
         public SPWeb OpenWeb(Guid id)
@@ -182,7 +191,7 @@ namespace Microsoft.SharePoint
         private readonly XElement[] _webs;
         private readonly XElement _parent;
 
-        internal SPWebCollection(SPSite site, System.Collections.Generic.IEnumerable<XElement> webs, XElement parent = null)
+        internal SPWebCollection(SPSite site, IEnumerable<XElement> webs, XElement parent = null)
         {
             _site = site;
             _webs = webs.ToArray();
@@ -246,7 +255,7 @@ namespace Microsoft.SharePoint
     {
         private readonly SPWebTemplate[] _templates;
 
-        internal SPWebTemplateCollection(System.Collections.Generic.IEnumerable<XElement> templates)
+        internal SPWebTemplateCollection(IEnumerable<XElement> templates)
         {
             _templates = templates.Select(t => new SPWebTemplate(t)).ToArray();
         }
