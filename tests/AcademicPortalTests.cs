@@ -12,6 +12,8 @@ namespace Tests
     {
         static readonly string Folder = Path.Combine(Parts.Root, "005_PelvavanSharePointAcademicPortal");
         static readonly string Stsadm = Parts.Output("005_PelvavanSharePointAcademicPortal") + "/stsadm.exe";
+        static readonly string ConnectionString = XDocument.Load(Path.Combine(Folder, "web.config")).Descendants("add")
+            .Single(a => (string)a.Attribute("name") == "SOLRATOPortal").Attribute("connectionString").Value;
         readonly string _farm = Parts.CopyFarm();
 
         public AcademicPortalTests()
@@ -21,9 +23,7 @@ namespace Tests
 
         static object Sql(string sql, params object[] values)
         {
-            string connectionString = XDocument.Load(Path.Combine(Folder, "web.config")).Descendants("add")
-                .Single(a => (string)a.Attribute("name") == "SOLRATOPortal").Attribute("connectionString").Value;
-            using (var conn = new NpgsqlConnection(connectionString))
+            using (var conn = new NpgsqlConnection(ConnectionString))
             using (var cmd = new NpgsqlCommand(sql, conn))
             {
                 for (int i = 0; i < values.Length; i++)
