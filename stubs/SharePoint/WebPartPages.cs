@@ -59,14 +59,13 @@ namespace Microsoft.SharePoint.WebPartPages
         /// <summary>A list view part with no title takes its list's title.</summary>
         public void AddWebPart(WebPart webPart, string zoneId, int zoneIndex)
         {
-            var element = new XElement("webPart", new XAttribute("page", _page), new XAttribute("title", webPart.Title ?? ""));
             var listView = webPart as ListViewWebPart;
+            string title = webPart.Title;
+            if (listView != null && string.IsNullOrEmpty(title))
+                title = _web.Element.Elements("list").Single(l => FarmFile.Id(l) == Guid.Parse(listView.ListName)).Attribute("title").Value;
+            var element = new XElement("webPart", new XAttribute("page", _page), new XAttribute("title", title ?? ""));
             if (listView != null)
-            {
                 element.Add(new XAttribute("list", listView.ListName), new XAttribute("view", listView.ViewGuid));
-                if (string.IsNullOrEmpty(webPart.Title))
-                    element.SetAttributeValue("title", _web.Element.Elements("list").Single(l => FarmFile.Id(l) == Guid.Parse(listView.ListName)).Attribute("title").Value);
-            }
             _web.Element.Add(element);
             _stored[webPart] = element;
             MoveWebPart(webPart, zoneId, zoneIndex);
