@@ -156,12 +156,24 @@ namespace Tests
         }
 
         [Fact]
-        public void FixWebOfASchoolTakesOnlyItsClassWebs()
+        public void FixWebOfASchoolTakesOnlyItsClassWebsDownToTheLevel()
         {
+            XDocument farm = XDocument.Load(_farm);
+            XElement class101 = farm.Descendants("web").Single(w => (string)w.Attribute("url") == "http://awportal/SCH01/CLASS101");
+            XElement section = new XElement(class101);
+            section.SetAttributeValue("id", Guid.NewGuid());
+            section.SetAttributeValue("url", "http://awportal/SCH01/CLASS101/SECTION1");
+            class101.Add(section);
+            farm.Save(_farm);
+
             string output = Parts.Run(Stsadm, _farm, "-o", "AWASGFixWeb", "-url", "http://awportal/SCH01", "-level", "1");
 
             Assert.EndsWith("\n\n Total Number Of Errors:0\n", output);
             Assert.EndsWith("|Right|1", ListViewParts(Web("http://awportal/SCH01/CLASS101")).Last());
+            Assert.EndsWith("|Left|2", ListViewParts(Web("http://awportal/SCH01/CLASS101/SECTION1")).Last());
+
+            Parts.Run(Stsadm, _farm, "-o", "AWASGFixWeb", "-url", "http://awportal/SCH01", "-level", "2");
+            Assert.EndsWith("|Right|1", ListViewParts(Web("http://awportal/SCH01/CLASS101/SECTION1")).Last());
         }
 
         [Fact]

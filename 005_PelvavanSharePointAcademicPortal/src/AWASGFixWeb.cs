@@ -296,8 +296,8 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
                 {
                     this.Log(string.Format("Processing web {0}", topLevelWeb.Url));
 
-                    // The walk starts with currentLevel equal to the requested level.
-                    this.ProcessWeb(topLevelWeb, this._recurssionlevel);
+                    // A level of 0 rewrites the web itself; any other starts the walk at depth 1.
+                    this.ProcessWeb(topLevelWeb, this._recurssionlevel == 0 ? 0 : 1);
                 }
 
                 output += "\n\n Total Number Of Errors:" + this._numberOErrors;
