@@ -205,11 +205,11 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
                                 // which is then upper-cased.
                                 wp.ListName = marksAndCommentsList.ID.ToString("B").ToUpper();
                                 wp.ViewGuid = marksAndCommentsList.DefaultView.ID.ToString("B").ToUpper();
-                            }
 
-                            // Each replacement goes into the "Middle" zone at a fixed index: marks
-                            // 0, submissions 1, discussions 2.
-                            mgr.AddWebPart(wp, "Middle", 0);
+                                // Each replacement goes into the "Middle" zone at a fixed index: marks
+                                // 0, submissions 1, discussions 2.
+                                mgr.AddWebPart(wp, "Middle", 0);
+                            }
                         }
                         else if (0 == string.CompareOrdinal("Student Submissions", lstWebpart[i].Title))
                         {
@@ -220,9 +220,9 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
                                 // The submissions part uses the view named "List" rather than the
                                 // default view, so that view must exist on the list.
                                 wp.ViewGuid = studentSubmissionsList.Views["List"].ID.ToString("B").ToUpper();
-                            }
 
-                            mgr.AddWebPart(wp, "Middle", 1);
+                                mgr.AddWebPart(wp, "Middle", 1);
+                            }
                         }
                         else if (0 == string.CompareOrdinal("Class Discussions", lstWebpart[i].Title))
                         {
@@ -232,12 +232,12 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
                                 wp.ListName = classDiscussionsList.ID.ToString("B").ToUpper();
                                 wp.ViewGuid = classDiscussionsList.Views["Subject"].ID.ToString("B").ToUpper();
                                 wp.ZoneID = "Middle";
-                            }
 
-                            mgr.AddWebPart(wp, "Middle", 2);
-                            // The discussions part is added to "Middle" first and then moved to
-                            // "Right" at index 1.
-                            mgr.MoveWebPart(wp, "Right", 1);
+                                mgr.AddWebPart(wp, "Middle", 2);
+                                // The discussions part is added to "Middle" first and then moved to
+                                // "Right" at index 1.
+                                mgr.MoveWebPart(wp, "Right", 1);
+                            }
                         }
                     }
                 }
