@@ -48,6 +48,7 @@ namespace SolleRex.SharePoint.AWCustomStsCommands
             foreach (SPWeb subWeb in web.Webs)
             {
                 Log(string.Format("Processing sub web {0} ", subWeb.Url));
+                subWeb.Dispose();
             }
         }
         
@@ -80,9 +81,9 @@ namespace SolleRex.SharePoint.AWCustomStsCommands
 
             try
             {
-                // OpenWeb opens the web the url points to, and only that web is disposed here; the
-                // SPSite itself is never disposed.
-                using (SPWeb web = new SPSite(SiteUrl).OpenWeb())
+                // OpenWeb opens the web the url points to; the web and its SPSite are both disposed here.
+                using (SPSite site = new SPSite(SiteUrl))
+                using (SPWeb web = site.OpenWeb())
                 {
                     Log(String.Format("Processing web {0}", web.Url));
                     ProcessWeb(web);

@@ -264,11 +264,13 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
 									break;
 								case 6:
 
-									subsubsite=rootweb.Webs[SharePointHelper.RegexSPSiteUrl(row.ParentSiteCode)].Webs[SharePointHelper.RegexSPSiteUrl(row.SiteCode)];
+									subsite=rootweb.Webs[SharePointHelper.RegexSPSiteUrl(row.ParentSiteCode)];
+									subsubsite=subsite.Webs[SharePointHelper.RegexSPSiteUrl(row.SiteCode)];
 									SharePointHelper.AddUser(subsubsite,SharePointHelper.AssociatedGroupTypeEnum.Visitors,webConfig.DomainName,row.SPUser ,null ,null,"This is a programmatically transferred user");							
 									row.StatusID=1;
 									_lngTotalNumOfRecsWithSuccessInThisBatch++;
 									row.ExecutionMessage=String.Format("Class visitor {0} was transferred to {1}",row.SPUser,subsubsite.Url );
+									subsite.Close();
 									subsubsite.Close();
 									break;
 								case 7:
@@ -285,12 +287,14 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
 									break;
 								case 8:
 
-									subsubsite=rootweb.Webs[SharePointHelper.RegexSPSiteUrl(row.ParentSiteCode)].Webs[SharePointHelper.RegexSPSiteUrl(row.SiteCode)];
+									subsite=rootweb.Webs[SharePointHelper.RegexSPSiteUrl(row.ParentSiteCode)];
+									subsubsite=subsite.Webs[SharePointHelper.RegexSPSiteUrl(row.SiteCode)];
 									SharePointHelper.AddUser(subsubsite,SharePointHelper.AssociatedGroupTypeEnum.Owners,webConfig.DomainName,row.SPUser ,null ,null,"This is a programmatically transferred user");							
 									row.StatusID=1;
 									_lngTotalNumOfRecsWithSuccessInThisBatch++;
 									row.ExecutionMessage=String.Format("Class owner {0} was transferred to {1}",row.SPUser,subsubsite.Url );
 
+									subsite.Close();
 									subsubsite.Dispose();//It's owner,so we should just dispose it.
 									break;
                                 
@@ -305,6 +309,9 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
 						}
 						catch (Exception ex)
 						{
+							// A web this row opened before failing is released as the case would have.
+							if (subsite!=null) subsite.Close();
+							if (subsubsite!=null) subsubsite.Close();
 							row.StatusID=2;
 							_lngTotalNumOfRecsWithErrorInThisBatch++;
 							row.ExecutionMessage=ex.Message;

@@ -142,6 +142,7 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
                     // sub-sites are never visited either.
                     if (web.ID == childSite.ID || siteType == null || !siteType.Equals("Class"))
                     {
+                        childSite.Dispose();
                         continue;
                     }
 
@@ -292,7 +293,8 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
 
             try
             {
-                using (SPWeb topLevelWeb = new SPSite(this.SiteUrl).OpenWeb())
+                using (SPSite site = new SPSite(this.SiteUrl))
+                using (SPWeb topLevelWeb = site.OpenWeb())
                 {
                     this.Log(string.Format("Processing web {0}", topLevelWeb.Url));
 
