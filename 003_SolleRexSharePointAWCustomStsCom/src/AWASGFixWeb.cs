@@ -92,10 +92,10 @@ namespace SolleRex.SharePoint.AWCustomStsCommands
             }
             catch (Exception e)
             {
-                // Any failure while opening or listing the site ends up here, with only the
-                // message text passed back to the caller.
+                // Any failure while opening or listing the site ends up here, with its message text
+                // and a non-zero result passed back to the caller.
                 output = ("Unhandled error occured: " + e.Message);
-                return 0;
+                return 1;
             }
         }
     }

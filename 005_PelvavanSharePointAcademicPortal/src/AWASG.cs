@@ -339,7 +339,7 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
 			catch (Exception e)
 			{
 				output = "Unhandled error occured: " + e.Message;
-			    return 0;
+			    return 1;
 			}
 			finally
 			{

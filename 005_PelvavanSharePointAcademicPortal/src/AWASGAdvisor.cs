@@ -12,8 +12,8 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
 {
 	/// <summary>
 	/// Stsadm command that checks whether a site collection is ready for site generation. Problems
-	/// are counted as errors or warnings and printed to the console. The exit code is always 0, so
-	/// the result is only in the output text.
+	/// are counted as errors or warnings and printed to the console. The exit code is 0 unless the
+	/// check itself fails, so the result is in the output text.
 	/// </summary>
 	public class AWASGAdvisor:ISPStsadmCommand
 	{
@@ -267,8 +267,8 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
 		}
 
 		/// <summary>
-		/// Always returns 0: a success, a missing parameter and a failure are distinguished only by
-		/// the output text.
+		/// Returns 1 when the check fails; a success and a missing parameter both return 0 and are
+		/// distinguished only by the output text.
 		/// </summary>
 		public int Run(string command, StringDictionary keyValues, out string output)
 		{
@@ -301,7 +301,7 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
 			catch (Exception e)
 			{
 				output = "Unhandled error occured: " + e.Message;
-				return 0;
+				return 1;
 			}
 			finally
 			{

@@ -286,8 +286,8 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
             {
                 output = "Required parameters not supplied or invalid.";
                 Console.Out.WriteLine(this.GetHelpMessage(string.Empty));
-                // stsadm receives 0 on every path. Success, invalid input and failure can be told
-                // apart only from the output text.
+                // stsadm receives 0 here as on success; invalid input can be told apart only from
+                // the output text.
                 return 0;
             }
 
@@ -310,7 +310,7 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
                 // Any exception escaping the walk ends processing of all remaining sites and
                 // replaces the error-count text.
                 output = "Unhandled error occured: " + ex.Message;
-                return 0;
+                return 1;
             }
         }
 
