@@ -77,8 +77,7 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
 		}
 
 		/// <summary>
-		/// A non-numeric entry such as "1,x" makes int.Parse throw here. That happens before Run's
-		/// try block, so the exception leaves Run instead of producing a false result.
+		/// A non-numeric or empty entry, such as in "1,x" or "1,2,", makes the list invalid.
 		/// </summary>
 		private bool IsValid()
 		{
@@ -88,9 +87,11 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
             string[] arrayOfString;
             char[] ch=new char[1];ch[0]=',';
             arrayOfString=SpExecutionLevel.Split(ch);
+            int level;
             foreach (string value in arrayOfString)
             {
-                int.Parse(value);
+                if (!int.TryParse(value, out level))
+                    return false;
             }
 				return true;
 		}
