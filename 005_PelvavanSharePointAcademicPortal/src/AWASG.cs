@@ -328,9 +328,9 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
 						// in the output.
 						tasksDal.TasksBatchUpdate(origTable,webConfig.TasksFetchSize );
 					}
-					catch
+					catch (Exception ex)
 					{
-						throw new ApplicationException("Synchronization between sharepoint and database is broken.It's higly recommanded to solve this issue first.");
+						throw new ApplicationException("Synchronization between sharepoint and database is broken.It's higly recommanded to solve this issue first.", ex);
 					}
 					origTable.Dispose();
 				}
