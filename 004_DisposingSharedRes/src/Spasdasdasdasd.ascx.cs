@@ -46,6 +46,7 @@ namespace DisposingSharedRes
             writer.Write("<tr>");
             writer.Write("<td colspan=\"2\"><div align=\"left\">");
             this._litError.RenderControl(writer);
+            writer.Write("</div></td>");
             writer.Write("</tr>");
             writer.Write("</table>");
         }

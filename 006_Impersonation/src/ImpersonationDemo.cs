@@ -49,6 +49,7 @@ namespace Impersonation
             writer.Write("<td colspan=\"2\"><div align=\"left\">");
             writer.Write("<HR align=left width=\"20%\" noShade SIZE=5><br/>");
             _litError.RenderControl(writer);
+            writer.Write("</div></td>");
             writer.Write("</tr>");
             writer.Write("</table>");
 
