@@ -158,13 +158,12 @@ namespace Tests
         [Fact]
         public void FixWebOfASchoolTakesOnlyItsClassWebsDownToTheLevel()
         {
-            XDocument farm = XDocument.Load(_farm);
-            XElement class101 = farm.Descendants("web").Single(w => (string)w.Attribute("url") == "http://awportal/SCH01/CLASS101");
+            XElement class101 = Web("http://awportal/SCH01/CLASS101");
             XElement section = new XElement(class101);
             section.SetAttributeValue("id", Guid.NewGuid());
             section.SetAttributeValue("url", "http://awportal/SCH01/CLASS101/SECTION1");
             class101.Add(section);
-            farm.Save(_farm);
+            class101.Document.Save(_farm);
 
             string output = Parts.Run(Stsadm, _farm, "-o", "AWASGFixWeb", "-url", "http://awportal/SCH01", "-level", "1");
 
