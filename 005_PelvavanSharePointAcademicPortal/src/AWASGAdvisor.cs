@@ -13,7 +13,7 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
 	/// <summary>
 	/// Stsadm command that checks whether a site collection is ready for site generation. Problems
 	/// are counted as errors or warnings and printed to the console. The exit code is 0 unless the
-	/// check itself fails, so the result is in the output text.
+	/// check itself fails; the counts are only in the output text.
 	/// </summary>
 	public class AWASGAdvisor:ISPStsadmCommand
 	{
