@@ -10,13 +10,11 @@ namespace API
             
             Microsoft.SharePoint.Portal.Topology.TopologyManager tMgr = new Microsoft.SharePoint.Portal.Topology.TopologyManager();
 
-            var rtn = tMgr.Servers;
-
-            foreach (Microsoft.SharePoint.Portal.Topology.Server k in rtn)
+            foreach (Microsoft.SharePoint.Portal.Topology.Server server in tMgr.Servers)
             {
                 // The printed line never names the server, so several job servers give identical
                 // lines.
-                if (k.IsJobServer) Console.WriteLine("This Server is a Job Server");
+                if (server.IsJobServer) Console.WriteLine("This Server is a Job Server");
             }
 
             // Blocks until Enter so the console window stays open for reading.

@@ -10,14 +10,14 @@ namespace ConfigurationOM
             SPWebServiceCollection services = new SPWebServiceCollection(SPFarm.Local);
             foreach (SPWebService svc in services)
             {
-                foreach (SPWebApplication a in svc.WebApplications)
+                foreach (SPWebApplication webApp in svc.WebApplications)
                 {
-                    if (!a.IsAdministrationWebApplication)
+                    if (!webApp.IsAdministrationWebApplication)
                     {
                         // No newline here, so the first database count shares the name's line;
                         // with no databases, the next application's name continues this line.
-                        Trace.Write(a.DisplayName + ":");
-                        SPContentDatabaseCollection dbs = a.ContentDatabases;
+                        Trace.Write(webApp.DisplayName + ":");
+                        SPContentDatabaseCollection dbs = webApp.ContentDatabases;
                         foreach (SPContentDatabase db in dbs)
                         {
                             Trace.WriteLine(db.WarningSiteCount);
