@@ -84,11 +84,8 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
 			if (string.IsNullOrEmpty(SiteCollectionUrl) || string.IsNullOrEmpty(SpExecutionLevel))
 				return false;
 
-            string[] arrayOfString;
-            char[] ch=new char[1];ch[0]=',';
-            arrayOfString=SpExecutionLevel.Split(ch);
             int level;
-            foreach (string value in arrayOfString)
+            foreach (string value in SpExecutionLevel.Split(','))
             {
                 if (!int.TryParse(value, out level))
                     return false;
@@ -121,10 +118,9 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
 		public int Run(string command, StringDictionary keyValues, out string output)
 		{
 			SPSite sc = null;
-			SPWeb root = null;
+			SPWeb rootweb = null;
 			SPWeb subsite = null;
 			SPWeb subsubsite=null;
-            SPWeb subsubsubsite = null;
 			TasksDataTable origTable=null;
 
 			GetSettings(keyValues);
@@ -142,21 +138,19 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
 			try
 			{
 				sc = new SPSite(SiteCollectionUrl);
-				root = sc.RootWeb;
+				rootweb = sc.RootWeb;
 				SPWebApplication webApp=sc.WebApplication;
 			    AccessWebConfig webConfig=new AccessWebConfig(webApp ,"/");
-                AWASGFeatureBLL asgfbLL=new AWASGFeatureBLL(webConfig.ConnectionString);
+                AWASGFeatureBLL featureBLL=new AWASGFeatureBLL(webConfig.ConnectionString);
                 // Refuses to start while another job is reported active. A null count compares as
                 // false and lets the run proceed.
-                int? num=asgfbLL.GetActiveJobsCount();
-                if (num>0)
+                if (featureBLL.GetActiveJobsCount()>0)
                 {
                     output = "There is already one AWASG job running.You cannot have two processes at the same time";
                     return 0;
                 }
                
 
-                SPWeb rootweb = root;
                 SPWebTemplateCollection wtc = sc.GetCustomWebTemplates(1033);
               
 				AWTimerJobsBLL tasksDal=new AWTimerJobsBLL(webConfig.ConnectionString);
@@ -212,7 +206,7 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
 							switch (row.SPExecutionLevel)
 							{
 								case 1:
-									subsite=SharePointHelper.AddSubSite("School",rootweb,row.SiteCode,"N/A",row.ActiveYear ,row.SiteCode,row.SPSiteTitle ,"This is a programmatically created school.",(uint)1033,wtc[webConfig.SchoolTemplateName],false,false); //1033 is Englist locale
+									subsite=SharePointHelper.AddSubSite("School",rootweb,row.SiteCode,"N/A",row.ActiveYear ,row.SiteCode,row.SPSiteTitle ,"This is a programmatically created school.",1033,wtc[webConfig.SchoolTemplateName],false,false); //1033 is English locale
 									row.StatusID=1;
 									_lngTotalNumOfRecsWithSuccessInThisBatch++;
 									row.ExecutionMessage =String.Format("School site {0} was successfully created.",subsite.Url );
@@ -255,7 +249,7 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
 									subsite=rootweb.Webs[SharePointHelper.RegexSPSiteUrl(row.ParentSiteCode)];
 									// The class is created under the school found by
 									// ParentSiteCode, so a missing school makes this row an error.
-									subsubsite=SharePointHelper.AddSubSite("Class",subsite,row.ParentSiteCode ,row.SiteCode ,row.ActiveYear  ,row.SiteCode,row.SPSiteTitle,"This is a programmatically created class.",(uint)1033,wtc[webConfig.ClassTemplateName] ,false ,false);
+									subsubsite=SharePointHelper.AddSubSite("Class",subsite,row.ParentSiteCode ,row.SiteCode ,row.ActiveYear  ,row.SiteCode,row.SPSiteTitle,"This is a programmatically created class.",1033,wtc[webConfig.ClassTemplateName] ,false ,false);
 									row.StatusID=1;
 									_lngTotalNumOfRecsWithSuccessInThisBatch++;
 									row.ExecutionMessage =String.Format("Class site {0} was successfully created.",subsubsite.Url );
@@ -346,9 +340,9 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
 			{
 				try
 				{
-					// root is null if opening the site failed. The empty catch keeps that from
+					// rootweb is null if opening the site failed. The empty catch keeps that from
 					// hiding the output message.
-					root.Dispose();
+					rootweb.Dispose();
 					sc.RootWeb.Dispose();
 					sc.Dispose();
 				}
