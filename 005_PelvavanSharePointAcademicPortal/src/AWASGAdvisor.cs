@@ -125,8 +125,8 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
 		private void TestIntValue(string value)
 		{
 			Log("\n\n\t   Coverting the key value to integer...");
-			int intterValue=int.Parse(value);
-            if (intterValue > 100)
+			int intValue=int.Parse(value);
+            if (intValue > 100)
             {
 				Log("\n\n\t  Warning:Greater than 100 is not recommanded for AWASC_TasksFetchSize.\n\n");
 				_numberOWarnings++;
@@ -216,10 +216,7 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
             _spExecutionLevel=appSection.Settings[Constants.AWASC_SPExecutionLevelSeq].Value;
             // The value is a comma-separated list of integers; each entry must parse or the run
             // ends. "1,2,6" passes, while "1,,2" throws on the empty entry.
-            string[] arrayOfString;
-            char[] ch=new char[1];ch[0]=',';
-            arrayOfString=_spExecutionLevel.Split(ch);
-            foreach (string value in arrayOfString)
+            foreach (string value in _spExecutionLevel.Split(','))
             {
                 int.Parse(value);
             }
