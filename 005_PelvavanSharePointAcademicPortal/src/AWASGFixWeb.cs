@@ -12,7 +12,6 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
     using Pelvavan.SharePoint.AcademicPortal.Common;
     using Pelvavan.SharePoint.AcademicPortal.DAL;
     using Microsoft.SharePoint;
-    using System.Collections;
     #endregion
 
     /// <summary>
@@ -94,22 +93,18 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
         private bool IsValid()
         {
             int level;
-            bool validLevel;
 
             if (string.IsNullOrEmpty(this.SiteUrl))
             {
                 return false;
             }
-            
-            validLevel = int.TryParse(this.Level, out level);
 
-            if (!validLevel)
+            if (!int.TryParse(this.Level, out level))
             {
                 return false;
             }
 
-            // TryParse has already succeeded above, so this Parse cannot throw.
-            this._recurssionlevel = int.Parse(this.Level);
+            this._recurssionlevel = level;
             return true;
         }
 
@@ -120,17 +115,15 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
         /// <param name="currentLevel">The current level.</param>
         private void ProcessWeb(SPWeb web, int currentLevel)
         {
-            SPWebCollection collection = null;
-            collection = web.Webs;
+            SPWebCollection collection = web.Webs;
 
             // A level of 0 rewrites only the web given by -url. Any non-zero value, negative
             // included, walks that web's sub-sites instead of the web itself.
             if (currentLevel != 0)
             {
                 string siteType;
-                int level;
 
-                foreach (SPWeb childSite in (IEnumerable)collection)
+                foreach (SPWeb childSite in collection)
                 {
                     // Log Site Url
                     this.Log(string.Format("Processing {0} ", childSite.Url));
@@ -151,8 +144,7 @@ namespace Pelvavan.SharePoint.AcademicPortal.AWCustomStsCommands
                     // change first.
                     if (currentLevel < this._recurssionlevel)
                     {
-                        level = currentLevel + 1;
-                        this.ProcessWeb(childSite, level);
+                        this.ProcessWeb(childSite, currentLevel + 1);
                     }
 
                     this.RecreatListViewWebparts(childSite);
